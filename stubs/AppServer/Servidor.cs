@@ -140,6 +140,7 @@ namespace AppServer
         Message Responder(Sesion sesion, Message pedido)
         {
             MessageVersion version = pedido.Version;
+            Message respuesta;
             try
             {
                 MethodInfo metodo = Operaciones[pedido.Headers.Action];
@@ -168,18 +169,16 @@ namespace AppServer
                     w.WriteEndElement();
                 }
                 string accion = metodo.GetCustomAttribute<OperationContractAttribute>().ReplyAction;
-                Message respuesta = Message.CreateMessage(version, accion, cuerpo.CreateReader());
-                respuesta.Headers.RelatesTo = pedido.Headers.MessageId;
-                return respuesta;
+                respuesta = Message.CreateMessage(version, accion, cuerpo.CreateReader());
             }
             catch (Exception ex)
             {
                 if (ex is TargetInvocationException)
                     ex = ex.InnerException;
-                Message respuesta = Message.CreateMessage(version, new FaultCode("Receiver"), ex.Message, "http://www.w3.org/2005/08/addressing/soap/fault");
-                respuesta.Headers.RelatesTo = pedido.Headers.MessageId;
-                return respuesta;
+                respuesta = Message.CreateMessage(version, new FaultCode("Receiver"), ex.Message, "http://www.w3.org/2005/08/addressing/soap/fault");
             }
+            respuesta.Headers.RelatesTo = pedido.Headers.MessageId;
+            return respuesta;
         }
 
         static DataContractSerializer Serializador(Type tipo, string nombre)
