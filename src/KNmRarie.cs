@@ -17,8 +17,9 @@ namespace KNmRarieBD
             try
             {
                 // Faults are errors reported by the server, so they are passed to COM with no
-                // retry. Transport failures and timeouts below reconnect, log in again and repeat
-                // the call once; a second failure escapes as the raw exception.
+                // retry. Transport failures below reconnect, log in again and repeat the call
+                // once; a second failure escapes as the raw exception. A timeout is not repeated,
+                // since the server may already have applied the delta.
                 object retorno = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors,out ErrorCount, ref OwnerData);         
                 // A null result is returned as DBNull, so the COM caller gets a null variant
                 // rather than an empty one.
@@ -36,11 +37,9 @@ namespace KNmRarieBD
                 object retorno = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors,out ErrorCount, ref OwnerData);         
                 return (retorno == null) ? DBNull.Value : retorno;
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException ex)
             {
-                InicializaServer();
-                object retorno = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors,out ErrorCount, ref OwnerData);         
-                return (retorno == null) ? DBNull.Value : retorno;
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -534,7 +533,7 @@ namespace KNmRarieBD
         {
             try
             {
-                // The cast is repeated inside each retry because the locals of the try block are
+                // The cast is repeated inside the retry because the locals of the try block are
                 // not in scope in the catch blocks.
                 object[] aux = (object[])pDataIN;
                 object[] tmp;
@@ -548,8 +547,9 @@ namespace KNmRarieBD
             }
             catch (System.ServiceModel.CommunicationException)
             {
-                // Transport failures and timeouts reconnect and retry once. A second failure
-                // escapes as the raw exception, not as a COMException.
+                // Transport failures reconnect and retry once. A second failure escapes as the
+                // raw exception, not as a COMException. A timeout is not retried, since the server
+                // may still run or have run the statement.
                 InicializaServer();
                 object[] aux = (object[])pDataIN;
                 object[] tmp;
@@ -557,14 +557,9 @@ namespace KNmRarieBD
                 pDataOUT = tmp;
                 return salida;
             }            
-            catch (System.TimeoutException)
+            catch (System.TimeoutException ex)
             {
-                InicializaServer();
-                object[] aux = (object[])pDataIN;
-                object[] tmp;
-                int salida = com.EjecutarSQL(aux, out tmp, out pStError);
-                pDataOUT = tmp;
-                return salida;
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

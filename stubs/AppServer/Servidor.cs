@@ -29,6 +29,8 @@ namespace AppServer
         readonly List<TcpClient> clientes = new List<TcpClient>();
         internal SqliteConnection Db;
         internal string Usuario, Clave;
+        // How long each reply is held after its operation ran, so a caller can time out.
+        public TimeSpan Demora;
 
         public int Port { get { return ((IPEndPoint)listener.LocalEndpoint).Port; } }
 
@@ -157,6 +159,7 @@ namespace AppServer
                 object resultado;
                 lock (Db)
                     resultado = metodo.Invoke(sesion, args);
+                Thread.Sleep(Demora);
 
                 XDocument cuerpo = new XDocument();
                 using (XmlWriter w = cuerpo.CreateWriter())

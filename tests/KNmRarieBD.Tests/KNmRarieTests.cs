@@ -1,5 +1,7 @@
 using System;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
 using AppServer;
 using KNmRarieBD;
 using Xunit;
@@ -38,6 +40,14 @@ namespace KNmRarieBD.Tests
             Assert.Equal(0, Login("secreto", out datos, out error));
         }
 
+        // The server runs the call and holds its reply past the client's timeout.
+        void TardaEnResponder()
+        {
+            object com = typeof(KNmRarie).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(app);
+            ((IContextChannel)com).OperationTimeout = TimeSpan.FromSeconds(1);
+            servidor.Demora = TimeSpan.FromSeconds(2);
+        }
+
         void Reiniciar(string clave)
         {
             int port = servidor.Port;
@@ -74,6 +84,13 @@ namespace KNmRarieBD.Tests
 
             Assert.Equal(1, app.EjecutarSQL(new object[] { "selec 1" }, out filas, out error));
             Assert.Contains("syntax error", error);
+
+            TardaEnResponder();
+            COMException demora = Assert.Throws<COMException>(() => app.EjecutarSQL(new object[] { "insert into t values (6, 'y')" }, out filas, out error));
+            Assert.Contains(Inactividad, demora.Message);
+            servidor.Demora = TimeSpan.Zero;
+            app.EjecutarSQL(new object[] { "select count(*) from t where a = 6" }, out filas, out error);
+            Assert.Equal(new object[] { new object[] { 1L } }, filas);
         }
 
         [Fact]
@@ -99,6 +116,11 @@ namespace KNmRarieBD.Tests
             Assert.Equal(filas[1], app.AS_RowRequest("t", 2L, 0, ref owner));
             Assert.Equal(new[] { filas[0] }, app.AS_DataRequest("t", new object[] { 1L }));
             Assert.Empty((object[])app.AS_DataRequest("t", DBNull.Value));
+
+            TardaEnResponder();
+            Assert.Throws<COMException>(() => app.AS_ApplyUpdates("t", new object[] { new object[] { 3L, "Eva" } }, -1, out errores, ref owner));
+            servidor.Demora = TimeSpan.Zero;
+            Assert.Single((object[])app.AS_DataRequest("t", new object[] { 3L }));
         }
 
         [Fact]
