@@ -287,7 +287,7 @@ namespace KNmRarieBD
         /// <summary>
         /// Order matters: the channel is rebuilt first, then login runs on the new session. The
         /// contract requires a session, so a new channel has no login state until then. The old
-        /// channel is replaced, not closed.
+        /// channel is aborted by Set_Appserver.
         /// </summary>
         private void InicializaServer()
         {
@@ -310,6 +310,8 @@ namespace KNmRarieBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+                ((System.ServiceModel.IClientChannel)com).Abort();
             com = new ServiceWrapper<IKNmRarieWCF>(valueA, valueB).Channel;
         }
         #endregion
