@@ -281,8 +281,8 @@ namespace KNmRarieBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_servidor;
+        private string g_puerto;
 
         /// <summary>
         /// Order matters: the channel is rebuilt first, then login runs on the new session. The
@@ -291,7 +291,7 @@ namespace KNmRarieBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
             // A return of 1 is treated as a failed login. Note that ProgramLogin returns 0 when
             // the transport fails, so that case does not throw here.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
@@ -306,13 +306,13 @@ namespace KNmRarieBD
         /// Both values are stored before the channel is built, so a later reconnect uses the same
         /// endpoint settings.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStServidor, string pStPuerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = pStServidor;
+            g_puerto = pStPuerto;
             if (com != null)
                 ((System.ServiceModel.IClientChannel)com).Abort();
-            com = new ServiceWrapper<IKNmRarieWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IKNmRarieWCF>(pStServidor, pStPuerto).Channel;
         }
         #endregion
         private void OnChannelFaulted(object sender, EventArgs e)
