@@ -329,10 +329,9 @@ namespace KNmRarieBD
                 g_data_in = p_data_in;
                 // p_data_in must be an object[]. Any other type fails the cast, and the general
                 // catch turns it into a COMException.
-                object[] tmp = (object[])p_data_in;
                 object[] tmp2;
 
-                int retorno = com.ProgramLogin(tmp, out tmp2, out p_txtError);
+                int retorno = com.ProgramLogin((object[])p_data_in, out tmp2, out p_txtError);
                 p_data_out = tmp2;
                 return retorno;
             }
@@ -454,9 +453,8 @@ namespace KNmRarieBD
         {
             try
             {
-                object[] aux = (object[])pArrPrograma;
                 object[] salida;
-                com.BuscarPathProgramaArreglo(aux, pStParams, pStTipUsua, pStCodUsua, out salida);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out salida);
                 pDataOUT = salida;
             }
             catch (System.ServiceModel.FaultException ex)
@@ -481,9 +479,7 @@ namespace KNmRarieBD
         {
             try
             {
-                object[] arrParams = (object[])pDataIN;
-                int salida = com.GenerarRMT(arrParams);
-                return salida;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -507,8 +503,7 @@ namespace KNmRarieBD
         {
             try
             {
-                object[] arrParams = (object[])pDataIN;
-                com.AsignaEmpresa(arrParams);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -534,11 +529,8 @@ namespace KNmRarieBD
         {
             try
             {
-                // The cast is repeated inside the retry because the locals of the try block are
-                // not in scope in the catch blocks.
-                object[] aux = (object[])pDataIN;
                 object[] tmp;
-                int salida = com.EjecutarSQL(aux, out tmp, out pStError);
+                int salida = com.EjecutarSQL((object[])pDataIN, out tmp, out pStError);
                 pDataOUT = tmp;
                 return salida;
             }
@@ -552,9 +544,8 @@ namespace KNmRarieBD
                 // raw exception, not as a COMException. A timeout is not retried, since the server
                 // may still run or have run the statement.
                 InicializaServer();
-                object[] aux = (object[])pDataIN;
                 object[] tmp;
-                int salida = com.EjecutarSQL(aux, out tmp, out pStError);
+                int salida = com.EjecutarSQL((object[])pDataIN, out tmp, out pStError);
                 pDataOUT = tmp;
                 return salida;
             }            
